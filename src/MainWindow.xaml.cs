@@ -97,8 +97,7 @@ namespace RestoreData_WPF
                 MessageBox.Show("Khôi phục dữ liệu thành công!", "Thông báo", MessageBoxButton.OK, MessageBoxImage.Information);
 
                 string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-                // The companion program is looked up beside the executable, unlike config.ini,
-                // which is read from the current directory.
+                // The companion program is looked up beside the executable, like config.ini.
                 string serverPath = Path.Combine(baseDir, "CAGServer.exe");
 
                 ProcessStartInfo psi = new ProcessStartInfo
@@ -137,7 +136,7 @@ namespace RestoreData_WPF
 
         private static string EscapeLiteral(string value)
         {
-            // Doubling single quotes lets file paths like "O'Neil" sit inside an N-less string
+            // Doubling single quotes lets file paths like "O'Neil" sit inside an N'...' string
             // literal.
             return (value ?? string.Empty).Replace("'", "''");
         }
@@ -145,7 +144,7 @@ namespace RestoreData_WPF
         private async Task RunRestoreScriptAsync(string backupFilePath)
         {
             // Clearing pools drops idle pooled connections from this process that could otherwise
-            // hold the target database open and block SINGLE_USER or DROP.
+            // hold the target database open and block SINGLE_USER or the restore.
             SqlConnection.ClearAllPools();
 
             var builder = new SqlConnectionStringBuilder(ConnectionString);
@@ -156,8 +155,8 @@ namespace RestoreData_WPF
             {
                 await conn.OpenAsync();
 
-                // The file list is read before the drop so that a bad or unreadable backup fails
-                // without touching the existing database.
+                // The file list is read first so that a bad or unreadable backup fails without
+                // touching the existing database.
                 DataTable fileList = new DataTable();
                 string sqlGetFileList = "RESTORE FILELISTONLY FROM DISK = @path";
 
@@ -206,12 +205,12 @@ namespace RestoreData_WPF
                 string quotedDbName = QuoteIdentifier(DbName);
 
                 // ROLLBACK IMMEDIATE disconnects other sessions and rolls back their open work so
-                // the drop cannot be blocked.
+                // the restore cannot be blocked. The database is not dropped: WITH REPLACE
+                // overwrites it, and a failed restore leaves its data in place.
                 string sqlKillAndDrop = $@"
             IF EXISTS(SELECT * FROM sys.databases WHERE name = @DatabaseName)
             BEGIN
                 ALTER DATABASE {quotedDbName} SET SINGLE_USER WITH ROLLBACK IMMEDIATE;
-                DROP DATABASE {quotedDbName};
             END";
                 using (SqlCommand cmdDrop = new SqlCommand(sqlKillAndDrop, conn))
                 {
@@ -221,19 +220,22 @@ namespace RestoreData_WPF
 
 
                 string moveClause = "";
+                int dataFiles = 0, logFiles = 0;
                 foreach (DataRow row in fileList.Rows)
                 {
                     string logicalName = row["LogicalName"].ToString();
                     string type = row["Type"].ToString(); // D = Data, L = Log
 
                     string extension = type.ToUpper() == "L" ? ".ldf" : ".mdf";
-                    // Every file of the same type gets the same name, so a backup with two data or
-                    // two log files maps both to one path and the restore fails.
-                    string physicalFileName = type.ToUpper() == "L" ? $"{DbName}_log{extension}" : $"{DbName}{extension}";
+                    // The first file of each type keeps the plain name; later ones get "_2", "_3",
+                    // ... so that no two files of a backup map to one path.
+                    int number = type.ToUpper() == "L" ? ++logFiles : ++dataFiles;
+                    string suffix = number > 1 ? $"_{number}" : "";
+                    string physicalFileName = type.ToUpper() == "L" ? $"{DbName}_log{suffix}{extension}" : $"{DbName}{suffix}{extension}";
                     string targetFolder = type.ToUpper() == "L" ? defaultLogPath : defaultDataPath;
                     string targetPath = Path.Combine(targetFolder, physicalFileName);
 
-                    moveClause += $"MOVE '{EscapeLiteral(logicalName)}' TO '{EscapeLiteral(targetPath)}', ";
+                    moveClause += $"MOVE N'{EscapeLiteral(logicalName)}' TO N'{EscapeLiteral(targetPath)}', ";
                 }
 
                 // Removes the trailing ", " left by the loop; with no rows the WITH list ends in a

@@ -6,8 +6,8 @@ using System.IO;
 namespace RestoreData_WPF.Data
 {
     /// <summary>
-    /// Reads values from config.ini in the process's current directory, not the executable's
-    /// folder, so launching from another directory finds a different file or none.
+    /// Reads values from config.ini in the executable's folder, whatever the process's current
+    /// directory is.
     /// </summary>
     class Config
     {
@@ -23,9 +23,9 @@ namespace RestoreData_WPF.Data
         /// </summary>
         public Config()
         {
-            // Environment.CurrentDirectory can differ from the application base directory when
-            // started from a shortcut or another program.
-            this.filePath = Path.Combine(Environment.CurrentDirectory, this.fileName);
+            // The application base directory, not Environment.CurrentDirectory, which differs
+            // when started from a shortcut or another program.
+            this.filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, this.fileName);
             this.parser = new FileIniDataParser();
             this.data = parser.ReadFile(this.filePath);
         }

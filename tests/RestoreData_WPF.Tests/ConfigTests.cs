@@ -5,22 +5,23 @@ using Xunit;
 
 namespace RestoreData_WPF.Tests
 {
-    // Config reads config.ini from the current directory, so these tests share one class and
-    // never run in parallel with each other.
-    public class ConfigTests
+    // Config reads config.ini beside the executable, so these tests share one class, never run
+    // in parallel with each other, and put the shipped file back after each test.
+    public class ConfigTests : IDisposable
     {
-        private static void UseConfig(string text)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "config.ini"), text);
-            Environment.CurrentDirectory = folder;
-        }
+        private static readonly string ConfigPath = Path.Combine(AppContext.BaseDirectory, "config.ini");
+        private readonly string shippedText = File.ReadAllText(ConfigPath);
+
+        public void Dispose() => File.WriteAllText(ConfigPath, shippedText);
+
+        private static void UseConfig(string text) => File.WriteAllText(ConfigPath, text);
 
         [Fact]
-        public void ShippedConfig_GivesDatabaseAndServer()
+        public void ShippedConfig_GivesDatabaseAndServer_FromAnotherWorkingDirectory()
         {
-            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            string otherFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(otherFolder);
+            Environment.CurrentDirectory = otherFolder;
 
             Assert.Equal("RestoreData", Config.GetString("Database", "Database"));
             Assert.Equal("localhost", Config.GetString("Database", "Server"));
