@@ -207,15 +207,15 @@ namespace RestoreData_WPF
                 // ROLLBACK IMMEDIATE disconnects other sessions and rolls back their open work so
                 // the restore cannot be blocked. The database is not dropped: WITH REPLACE
                 // overwrites it, and a failed restore leaves its data in place.
-                string sqlKillAndDrop = $@"
+                string sqlSingleUser = $@"
             IF EXISTS(SELECT * FROM sys.databases WHERE name = @DatabaseName)
             BEGIN
                 ALTER DATABASE {quotedDbName} SET SINGLE_USER WITH ROLLBACK IMMEDIATE;
             END";
-                using (SqlCommand cmdDrop = new SqlCommand(sqlKillAndDrop, conn))
+                using (SqlCommand cmdSingleUser = new SqlCommand(sqlSingleUser, conn))
                 {
-                    cmdDrop.Parameters.AddWithValue("@DatabaseName", (object)DbName ?? DBNull.Value);
-                    await cmdDrop.ExecuteNonQueryAsync();
+                    cmdSingleUser.Parameters.AddWithValue("@DatabaseName", (object)DbName ?? DBNull.Value);
+                    await cmdSingleUser.ExecuteNonQueryAsync();
                 }
 
 
