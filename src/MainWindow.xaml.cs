@@ -13,9 +13,7 @@ using System.Windows.Media;
 
 using Microsoft.Win32;
 
-using WpfApp = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
-using Image = System.Windows.Controls.Image;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 
 
