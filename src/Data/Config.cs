@@ -44,8 +44,7 @@ namespace RestoreData_WPF.Data
             var ini = new Config();
             // A missing section or key yields null here, so GetString returns null rather than
             // throwing.
-            var data = ini.Data[category][key];
-            return data;
+            return ini.Data[category][key];
         }
 
         /// <summary>
